@@ -107,7 +107,7 @@ namespace BI.Update
         }
 
         protected void 下载文件完成(object sender, System.ComponentModel.AsyncCompletedEventArgs e) {
-            if (e.Cancelled) {
+            if (e.Cancelled || e.Error != null) {
                 this.移除下载文件();
                 return;
             }
@@ -135,12 +135,12 @@ namespace BI.Update
 
         protected void 程序退出中(object sender, FormClosingEventArgs e) {
             if (this.ded == false) {
-                this.c.CancelAsync();
+                this.c?.CancelAsync();
             }
-            while(this.c.IsBusy) {
+            while(this.c?.IsBusy == true) {
                 Application.DoEvents();
             }
-            this.c.Dispose();
+            this.c?.Dispose();
         }
 
         protected void 移除下载文件() {
@@ -153,6 +153,7 @@ namespace BI.Update
             foreach (Process p in Process.GetProcesses()) {
                 if (p.ProcessName == "BI") {
                     p.Kill();
+                    p.WaitForExit();
                 }
             }
         }

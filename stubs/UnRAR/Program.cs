@@ -1,7 +1,7 @@
 // Stand-in for Plugins\UnRAR.exe: the four forms that src/RAR.cs writes (X -y, E -y, A -r with or
 // without a folder), through SharpCompress. No tool here writes RAR, so A writes a ZIP container under
 // the name it is given, the archive left out; X and E read both. Exits 2 when the archive can't be
-// read or written, 7 for another command line.
+// read or written.
 using System;
 using System.IO;
 using SharpCompress.Archives;
@@ -17,16 +17,13 @@ namespace UnRAR {
             try {
                 if (args[0] == "A") {
                     Add(archive, target);
-                } else if (args[0] == "X" || args[0] == "E") {
+                } else {
                     Directory.CreateDirectory(target);
                     using (var a = ArchiveFactory.Open(archive)) {
                         a.WriteToDirectory(target, new ExtractionOptions { ExtractFullPath = args[0] == "X", Overwrite = true });
                     }
-                } else {
-                    return 7;
                 }
-            } catch (Exception e) {
-                Console.Error.WriteLine("UnRAR: {0}: {1}", args[2], e.Message);
+            } catch (Exception) {
                 return 2;
             }
             return 0;

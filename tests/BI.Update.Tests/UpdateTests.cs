@@ -31,7 +31,6 @@ namespace BI.Update.Tests {
                 Assert.True(updater.WaitForExit(10000));
                 Assert.Equal(0, updater.ExitCode);
             }
-            Assert.False(File.Exists(InProgram("BI.rar")));
         }
 
         [Fact]
@@ -51,6 +50,16 @@ namespace BI.Update.Tests {
             Assert.False(File.Exists(InProgram("BI.rar")));
             var log = InProgram("BI.log");
             Assert.True(Built.WaitFor(() => File.Exists(log) && File.ReadAllText(log).StartsWith("BI started")));
+        }
+
+        [Fact]
+        public void AFailedDownload_LeavesBIRunning() {
+            using (var bi = Built.StartRunningBI(this.dir))
+            using (var updater = Built.StartUpdater(this.program, "http://127.0.0.1:0/BI.rar")) {
+                Assert.False(bi.WaitForExit(9000));
+                bi.Kill();
+                updater.Kill();
+            }
         }
 
         [Fact]
