@@ -85,25 +85,25 @@ namespace BI.Update
             }
         }
 
-        private string bi;
-        private System.Net.WebClient c;
-        private bool ded;
+        private string rar;
+        private System.Net.WebClient client;
+        private bool downloaded;
 
         public ProgressBar() {
             this.FormClosing += new FormClosingEventHandler(this.程序退出中);
-            this.ded = false;
+            this.downloaded = false;
 
             // 该调用是 Windows 窗体设计器所必需的。
             InitializeComponent();
         }
 
         protected void 文档加载完成(object sender, System.EventArgs e) {
-            this.bi = string.Format("{0}\\BI.rar", BI.Update.Update.dir);
+            this.rar = string.Format("{0}\\BI.rar", BI.Update.Update.dir);
             this.移除下载文件();
-            this.c = new System.Net.WebClient();
-            this.c.DownloadFileCompleted += new System.ComponentModel.AsyncCompletedEventHandler(this.下载文件完成);
-            this.c.DownloadProgressChanged += new System.Net.DownloadProgressChangedEventHandler(this.下载文件进度);
-            this.c.DownloadFileAsync(new Uri(BI.Update.Update.url), this.bi);
+            this.client = new System.Net.WebClient();
+            this.client.DownloadFileCompleted += new System.ComponentModel.AsyncCompletedEventHandler(this.下载文件完成);
+            this.client.DownloadProgressChanged += new System.Net.DownloadProgressChangedEventHandler(this.下载文件进度);
+            this.client.DownloadFileAsync(new Uri(BI.Update.Update.url), this.rar);
         }
 
         protected void 下载文件完成(object sender, System.ComponentModel.AsyncCompletedEventArgs e) {
@@ -112,7 +112,7 @@ namespace BI.Update
                 return;
             }
 
-            this.ded = true;
+            this.downloaded = true;
             this.浏览器内核.Document.InvokeScript("Progress", new object[] { 1 });
             this.Text = "自动升级 100%";
 
@@ -134,18 +134,18 @@ namespace BI.Update
         }
 
         protected void 程序退出中(object sender, FormClosingEventArgs e) {
-            if (this.ded == false) {
-                this.c?.CancelAsync();
+            if (this.downloaded == false) {
+                this.client?.CancelAsync();
             }
-            while(this.c?.IsBusy == true) {
+            while(this.client?.IsBusy == true) {
                 Application.DoEvents();
             }
-            this.c?.Dispose();
+            this.client?.Dispose();
         }
 
         protected void 移除下载文件() {
-            if (System.IO.File.Exists(this.bi)) {
-                System.IO.File.Delete(this.bi);
+            if (System.IO.File.Exists(this.rar)) {
+                System.IO.File.Delete(this.rar);
             }
         }
 
