@@ -5,7 +5,6 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Security.Permissions;
 using System.Windows.Forms;
-using Microsoft.VisualBasic;
 namespace BI.Update
 {
     [global::Microsoft.VisualBasic.CompilerServices.DesignerGenerated()]
@@ -128,13 +127,13 @@ namespace BI.Update
             if (e.TotalBytesToReceive <= 0) {
                 return;
             }
-            decimal bfb = new decimal((double)e.BytesReceived / (double)e.TotalBytesToReceive);
+            decimal bfb = new decimal((double)e.BytesReceived / e.TotalBytesToReceive);
             this.浏览器内核.Document.InvokeScript("Progress", new object[] { bfb });
-            this.Text = string.Format("自动升级 {0}%", Math.Ceiling(Decimal.Multiply(bfb,new decimal(100))));
+            this.Text = string.Format("自动升级 {0}%", Math.Ceiling(bfb * 100));
         }
 
         protected void 程序退出中(object sender, FormClosingEventArgs e) {
-            if (this.downloaded == false) {
+            if (!this.downloaded) {
                 this.client?.CancelAsync();
             }
             while(this.client?.IsBusy == true) {
